@@ -7,12 +7,12 @@ trap "kill $!" EXIT
 until (: <>/dev/tcp/127.0.0.1/1433) 2>/dev/null; do sleep 0.2; done
 passed=0 failed=0
 check() { # pattern, options
-  if SSL_CERT_FILE=$folder/cert.pem dotnet bin/SchemaBuilder.SQLServer.dll -u sa -p secret "${@:2}" 2>&1 | grep -qz "$1"
+  if { SSL_CERT_FILE=$folder/cert.pem dotnet bin/SchemaBuilder.SQLServer.dll -u sa -p secret "${@:2}"; echo $?; } 2>&1 | grep -qz "$1"
   then ((passed++)); else ((failed++)); echo "failed: $*"; fi
 }
-check 'Executing.*0001.*Success!'
+check 'Executing.*0001.*Success!.0'
 check 'No new scripts.*Success!'
-check 'SqlException[^!]*$' -c 'bad]name' # and no "Success!" after it
-check UnknownOptionError --bogus
+check 'SqlException[^!]*.255.$' -c 'bad]name' # no "Success!" after it
+check 'UnknownOptionError.1' --bogus
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]

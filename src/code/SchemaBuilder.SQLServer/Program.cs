@@ -43,7 +43,7 @@ namespace Pririvia.SchemaBuilder.SQLServer
 
             Console.WriteLine("Success!");
             Console.ResetColor();
-            return 1;
+            return 0;
         }
 
         static int HandleParseError(IEnumerable<Error> errors)
@@ -57,12 +57,12 @@ namespace Pririvia.SchemaBuilder.SQLServer
             return 1;
         }
 
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
-            Parser.Default
+            return Parser.Default
                 .ParseArguments<Arguments>(args)
-                .WithParsed((Arguments opts) => RunOptionsAndReturnExitCode(opts))
-                .WithNotParsed((IEnumerable<Error> errs) => HandleParseError(errs));
+                .MapResult((Arguments opts) => RunOptionsAndReturnExitCode(opts),
+                    (IEnumerable<Error> errs) => HandleParseError(errs));
         }
     }
 

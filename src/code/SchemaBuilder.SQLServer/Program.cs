@@ -10,7 +10,7 @@ namespace Pririvia.SchemaBuilder.SQLServer
     {
         static int RunOptionsAndReturnExitCode(Arguments args)
         {
-            string connection = "";
+            string connection;
             if (args.IS)
             {
                 Console.WriteLine("using integrated security");

@@ -61,8 +61,7 @@ namespace Pririvia.SchemaBuilder.SQLServer
         {
             return Parser.Default
                 .ParseArguments<Arguments>(args)
-                .MapResult((Arguments opts) => RunOptionsAndReturnExitCode(opts),
-                    (IEnumerable<Error> errs) => HandleParseError(errs));
+                .MapResult(RunOptionsAndReturnExitCode, HandleParseError);
         }
     }
 

@@ -10,7 +10,7 @@ namespace Pririvia.SchemaBuilder.SQLServer
         public bool Verbose { get; set; }
 
         [Option("is", HelpText = "Integrated security enable.", Default = false)]
-        public bool IS { get; set; }
+        public bool IntegratedSecurity { get; set; }
 
         [Option('c', "schema", HelpText = "Schema user for the interface database", Default = @"PririVia")]
         public string SchemaUser { get; set; }

@@ -11,7 +11,7 @@ namespace Pririvia.SchemaBuilder.SQLServer
         static int RunOptionsAndReturnExitCode(Arguments args)
         {
             string connection;
-            if (args.IS)
+            if (args.IntegratedSecurity)
             {
                 Console.WriteLine("using integrated security");
                 connection = $"Server={args.DefaultServerName}; Database={args.Database}; Trusted_Connection=True;";
